@@ -319,7 +319,7 @@ namespace BRIDAVAN_MMI
         {
             int priority = 0;
             #region Rinex
-            NewMessageEventArgs a2 = new NewMessageEventArgs("Downloading Rinex Files", MessageCode.INFO);
+            NewMessageEventArgs a2 = new NewMessageEventArgs("Downloading Rinex Files", MessageCode.Info);
             OnNewMessageReceived(this, a2);
             // Station passes continue while any station is still pending. Each pass moves on to
             // the next priority.
@@ -330,12 +330,12 @@ namespace BRIDAVAN_MMI
             }
             foreach (string str in DataFiles_NotDownloaded)
             {
-                NewMessageEventArgs b = new NewMessageEventArgs("Downloading station " + str + " : failed", MessageCode.INFO);
+                NewMessageEventArgs b = new NewMessageEventArgs("Downloading station " + str + " : failed", MessageCode.Info);
                 OnNewMessageReceived(this, b);
             }
             foreach (string str in DataFiles_Downloaded)
             {
-                NewMessageEventArgs c = new NewMessageEventArgs("Downloading station " + str + " : complete", MessageCode.INFO);
+                NewMessageEventArgs c = new NewMessageEventArgs("Downloading station " + str + " : complete", MessageCode.Info);
                 OnNewMessageReceived(this, c);
             }
             DataFiles_Downloaded.Clear();
@@ -344,7 +344,7 @@ namespace BRIDAVAN_MMI
             #region Station Bias
             if (AddBias)
             {
-                NewMessageEventArgs c3 = new NewMessageEventArgs("Downloading Bias Files", MessageCode.INFO);
+                NewMessageEventArgs c3 = new NewMessageEventArgs("Downloading Bias Files", MessageCode.Info);
                 OnNewMessageReceived(this, c3);
                 priority = 0;
                 // The flag is set to true so that at least one pass runs. It is cleared just
@@ -359,12 +359,12 @@ namespace BRIDAVAN_MMI
                 }
                 foreach (string str in DataFiles_NotDownloaded)
                 {
-                    NewMessageEventArgs b = new NewMessageEventArgs("Downloading Bias " + str + " : failed", MessageCode.INFO);
+                    NewMessageEventArgs b = new NewMessageEventArgs("Downloading Bias " + str + " : failed", MessageCode.Info);
                     OnNewMessageReceived(this, b);
                 }
                 foreach (string str in DataFiles_Downloaded)
                 {
-                    NewMessageEventArgs c = new NewMessageEventArgs("Downloading Bias " + str + " : complete", MessageCode.INFO);
+                    NewMessageEventArgs c = new NewMessageEventArgs("Downloading Bias " + str + " : complete", MessageCode.Info);
                     OnNewMessageReceived(this, c);
                 }
                 DataFiles_Downloaded.Clear();
@@ -374,7 +374,7 @@ namespace BRIDAVAN_MMI
             #region Station Clock
             if (AddClk)
             {
-                NewMessageEventArgs c2 = new NewMessageEventArgs("Downloading Clock Files", MessageCode.INFO);
+                NewMessageEventArgs c2 = new NewMessageEventArgs("Downloading Clock Files", MessageCode.Info);
                 OnNewMessageReceived(this, c2);
                 priority = 0;
                 ClkDwnError = true;
@@ -386,12 +386,12 @@ namespace BRIDAVAN_MMI
                 }
                 foreach (string str in DataFiles_NotDownloaded)
                 {
-                    NewMessageEventArgs b = new NewMessageEventArgs("Downloading Clock " + str + " : failed", MessageCode.INFO);
+                    NewMessageEventArgs b = new NewMessageEventArgs("Downloading Clock " + str + " : failed", MessageCode.Info);
                     OnNewMessageReceived(this, b);
                 }
                 foreach (string str in DataFiles_Downloaded)
                 {
-                    NewMessageEventArgs c = new NewMessageEventArgs("Downloading Clock " + str + " : complete", MessageCode.INFO);
+                    NewMessageEventArgs c = new NewMessageEventArgs("Downloading Clock " + str + " : complete", MessageCode.Info);
                     OnNewMessageReceived(this, c);
                 }
                 DataFiles_Downloaded.Clear();
@@ -401,7 +401,7 @@ namespace BRIDAVAN_MMI
             #region Station Ephe
             if (AddEphe)
             {
-                NewMessageEventArgs f = new NewMessageEventArgs("Downloading Ephemeris Files", MessageCode.INFO);
+                NewMessageEventArgs f = new NewMessageEventArgs("Downloading Ephemeris Files", MessageCode.Info);
                 OnNewMessageReceived(this, f);
                 priority = 0;
                 EpheDwnError = true;
@@ -415,12 +415,12 @@ namespace BRIDAVAN_MMI
                 }
                 foreach (string str in DataFiles_NotDownloaded)
                 {
-                    NewMessageEventArgs b = new NewMessageEventArgs("Downloading Ephemeris " + str + " : failed", MessageCode.INFO);
+                    NewMessageEventArgs b = new NewMessageEventArgs("Downloading Ephemeris " + str + " : failed", MessageCode.Info);
                     OnNewMessageReceived(this, b);
                 }
                 foreach (string str in DataFiles_Downloaded)
                 {
-                    NewMessageEventArgs c = new NewMessageEventArgs("Downloading Ephemeris " + str + " : complete", MessageCode.INFO);
+                    NewMessageEventArgs c = new NewMessageEventArgs("Downloading Ephemeris " + str + " : complete", MessageCode.Info);
                     OnNewMessageReceived(this, c);
                 }
                 DataFiles_Downloaded.Clear();
@@ -428,7 +428,7 @@ namespace BRIDAVAN_MMI
             }
             #endregion
             #region GPS
-            NewMessageEventArgs GPS = new NewMessageEventArgs("Downloading GPS Files", MessageCode.INFO);
+            NewMessageEventArgs GPS = new NewMessageEventArgs("Downloading GPS Files", MessageCode.Info);
             OnNewMessageReceived(this, GPS);
             priority = 0;
             GpsDwnError = true;
@@ -440,19 +440,19 @@ namespace BRIDAVAN_MMI
             }
             foreach (string str in DataFiles_NotDownloaded)
             {
-                NewMessageEventArgs b = new NewMessageEventArgs("Downloading GPS " + str + " : failed", MessageCode.INFO);
+                NewMessageEventArgs b = new NewMessageEventArgs("Downloading GPS " + str + " : failed", MessageCode.Info);
                 OnNewMessageReceived(this, b);
             }
             foreach (string str in DataFiles_Downloaded)
             {
-                NewMessageEventArgs c = new NewMessageEventArgs("Downloading GPS " + str + " : complete", MessageCode.INFO);
+                NewMessageEventArgs c = new NewMessageEventArgs("Downloading GPS " + str + " : complete", MessageCode.Info);
                 OnNewMessageReceived(this, c);
             }
             DataFiles_Downloaded.Clear();
             DataFiles_NotDownloaded.Clear();
             #endregion
             #region Glonass
-            NewMessageEventArgs Glo = new NewMessageEventArgs("Downloading Glonass Files", MessageCode.INFO);
+            NewMessageEventArgs Glo = new NewMessageEventArgs("Downloading Glonass Files", MessageCode.Info);
             OnNewMessageReceived(this, Glo);
             priority = 0;
             GlonassDwnError = true;
@@ -464,12 +464,12 @@ namespace BRIDAVAN_MMI
             }
             foreach (string str in DataFiles_NotDownloaded)
             {
-                NewMessageEventArgs b = new NewMessageEventArgs("Downloading Glonass " + str + " : failed", MessageCode.INFO);
+                NewMessageEventArgs b = new NewMessageEventArgs("Downloading Glonass " + str + " : failed", MessageCode.Info);
                 OnNewMessageReceived(this, b);
             }
             foreach (string str in DataFiles_Downloaded)
             {
-                NewMessageEventArgs c = new NewMessageEventArgs("Downloading Glonass " + str + " : complete", MessageCode.INFO);
+                NewMessageEventArgs c = new NewMessageEventArgs("Downloading Glonass " + str + " : complete", MessageCode.Info);
                 OnNewMessageReceived(this, c);
             }
             DataFiles_Downloaded.Clear();

@@ -319,6 +319,18 @@ namespace BRIDAVAN_Entity
     }
 
     /// <summary>
+    /// Kind of file an url of otherServer serves
+    /// </summary>
+    public enum UrlType
+    {
+        GPS,
+        Glonass,
+        Ephe,
+        Clk,
+        Bias
+    }
+
+    /// <summary>
     /// Structure d'une station de 
     /// </summary>
     public class Station

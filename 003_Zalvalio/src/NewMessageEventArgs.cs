@@ -36,12 +36,15 @@ namespace Zalvalio
 
     /// <summary>
     /// Success marks finished operations, Info marks progress notes, and Error marks failed or
-    /// stopped transfers.
+    /// stopped transfers. USR, OK and ERR mark the command-line program's own lines.
     /// </summary>
     public enum MessageCode
 	{
         Success,
 		Error,
-		Info
+		Info,
+		USR,
+		OK,
+		ERR
     }
 }

@@ -57,17 +57,6 @@ namespace Tools
                 Directory.CreateDirectory(OutPath);
             }
 
-            if (SBFPath.Contains(" "))
-            {
-                SBFPath = "\"" + SBFPath + "\"";
-            }
-            if (OutPath.Contains(" "))
-            {
-                // Only an opening quote is added. Any closing quote is left to whatever OutPath
-                // holds.
-                OutPath = "\"" + OutPath;
-            }
-
             Int32 r = -1;
             try
             {
@@ -80,7 +69,8 @@ namespace Tools
 
                 // This asks bin2asc for only the PVTGeodetic2 fields that GetCoordinatesInfo looks
                 // up by header name. The two must stay in step.
-                psi.Arguments = "-f " + SBFPath + " -E -m PVTGeodetic2 -t -q PVTGeodetic2:TOW,WNc,Latitude,Longitude,Height,Undulation -p " + OutPath;
+                // Both paths are quoted in full, with no backslash right before a closing quote.
+                psi.Arguments = "-f \"" + SBFPath + "\" -E -m PVTGeodetic2 -t -q PVTGeodetic2:TOW,WNc,Latitude,Longitude,Height,Undulation -p \"" + OutPath.TrimEnd('\\') + "\"";
 
                 using (Process p = Process.Start(psi))
                 {

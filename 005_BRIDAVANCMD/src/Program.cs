@@ -47,7 +47,7 @@ namespace BRIDAVAN_CMD
             Program prog = new Program();
             try
             {
-                Logger.SetLogFile(System.Reflection.Assembly.GetExecutingAssembly().Location + "\\Log", "BRIDAVAN_CMD_");
+                Logger.SetLogFile(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\Log", "BRIDAVAN_CMD_");
                 Log_CMD.FormatLogger(MessageCode.USR, "BRIDAVAN CMD started");
                 if (args.Length > 0)
                 {
@@ -326,7 +326,7 @@ namespace BRIDAVAN_CMD
                         // Any exception here, including an empty coordinate list reaching
                         // GetStations, is only logged. The run then ends with "No Station
                         // detected".
-                        ListCoordinate = Tools_BRIDAVAN.GetCoordinatesInfo(MyParameters.OutPath + ASCFolder + SBFName[SBFName.Length - 1] + "_SBF_PVTGeodetic2.txt", out StartDate, out EndDate);
+                        ListCoordinate = Tools_BRIDAVAN.GetCoordinatesInfo(MyParameters.OutPath + ASCFolder + SBFName[SBFName.Length - 1] + "_SBF_PVTGeodetic2.txt", ref StartDate, ref EndDate);
 
                         Log_CMD.FormatLogger(MessageCode.USR, "Searching stations");
                         Station_Detected = GetStations();
@@ -346,7 +346,7 @@ namespace BRIDAVAN_CMD
                 try
                 {
                     ListCoordinate.Clear();
-                    ListCoordinate = Tools_BRIDAVAN.GetCoordinatesInfo_ixgnss(MyParameters.SBFPath, out StartDate, out EndDate);
+                    ListCoordinate = Tools_BRIDAVAN.GetCoordinatesInfo_ixgnss(MyParameters.SBFPath, ref StartDate, ref EndDate);
                     Log_CMD.FormatLogger(MessageCode.USR, "Searching stations");
                     Station_Detected = GetStations();
                     Log_CMD.FormatLogger(MessageCode.OK, " " + Station_Detected.Count.ToString() + " station(s) found");
@@ -535,7 +535,7 @@ namespace BRIDAVAN_CMD
                             {
                                 using (var target = File.Create(MyParameters.OutPath + RinexFolder + Path.GetFileNameWithoutExtension(fi.FullName)))
                                 {
-                                    UncompressedFile.Add(target.Name);
+                                    UncompressedFile.Add(MyParameters.OutPath + RinexFolder + Path.GetFileNameWithoutExtension(fi.FullName));
                                     int nRead;
                                     while ((nRead = source.Read(buffer, 0, buffer.Length)) > 0)
                                     {
