@@ -1,0 +1,133 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+/// <summary>
+/// The README's FTP and HTTP servers on free loopback ports, serving data/server, and a copy of
+/// BRIDAVAN_CMD whose servers.xml points at them.
+/// </summary>
+public class LocalServers : IDisposable
+{
+    public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+    public static readonly string Data = Path.Combine(Bin, "data");
+
+    public readonly string ServersXml;
+    public readonly string AppDir;
+    private readonly Process Ftp;
+    private readonly Process Http;
+
+    public LocalServers()
+    {
+        int ftpPort = FreePort();
+        int httpPort = FreePort();
+        Ftp = StartPython("-m pyftpdlib -i 127.0.0.1 -p " + ftpPort + " -d \"" + Path.Combine(Data, "server") + "\"", ftpPort);
+        Http = StartPython("-m http.server " + httpPort + " --bind 127.0.0.1 -d \"" + Path.Combine(Data, "server") + "\"", httpPort);
+        ServersXml = File.ReadAllText(Path.Combine(Bin, "servers.xml"))
+            .Replace("127.0.0.1:2121", "127.0.0.1:" + ftpPort).Replace("127.0.0.1:8080", "127.0.0.1:" + httpPort);
+        AppDir = CopyApp(null);
+    }
+
+    public void Dispose()
+    {
+        Ftp.Kill();
+        Http.Kill();
+    }
+
+    /// <summary>
+    /// Starts /usr/bin/python3 with these arguments and waits until the port answers.
+    /// </summary>
+    public static Process StartPython(string arguments, int port)
+    {
+        Process process = Process.Start(new ProcessStartInfo("/usr/bin/python3", arguments) { UseShellExecute = false, RedirectStandardError = true });
+        process.ErrorDataReceived += (sender, e) => { };
+        process.BeginErrorReadLine();
+        for (int i = 0; i < 100; i++)
+        {
+            try
+            {
+                using (TcpClient client = new TcpClient("127.0.0.1", port))
+                    return process;
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(100);
+            }
+        }
+        throw new TimeoutException("server on port " + port + " did not start");
+    }
+
+    public static int FreePort()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    public static string NewFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "bridavan_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    /// <summary>
+    /// The path written the Windows way, as the program builds its own.
+    /// </summary>
+    public static string Win(string path)
+    {
+        return path.Replace('/', '\\');
+    }
+
+    /// <summary>
+    /// A folder holding BRIDAVAN_CMD.exe, its libraries, settings, stand-ins and databases, with
+    /// servers.xml pointing at these servers.
+    /// </summary>
+    public string CopyApp(string stationsXml)
+    {
+        string folder = NewFolder();
+        foreach (string file in Directory.GetFiles(Bin))
+        {
+            string ext = Path.GetExtension(file);
+            if (ext == ".exe" || ext == ".dll" || ext == ".config" || ext == ".xsd" || file.EndsWith("stations.xml"))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        }
+        File.WriteAllText(Path.Combine(folder, "servers.xml"), ServersXml);
+        if (stationsXml != null)
+            File.WriteAllText(Path.Combine(folder, "stations.xml"), stationsXml);
+        return folder;
+    }
+
+    /// <summary>
+    /// Runs BRIDAVAN_CMD.exe of appDir on a parameters file holding these elements (none: no
+    /// argument) and gives back what it printed.
+    /// </summary>
+    public static string Run(string appDir, string parameters)
+    {
+        string arguments = "\"" + Path.Combine(appDir, "BRIDAVAN_CMD.exe") + "\"";
+        if (parameters != null)
+        {
+            string file = Path.Combine(NewFolder(), "parameters.xml");
+            File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<parameters>" + parameters + "</parameters>");
+            arguments += " \"" + file + "\"";
+        }
+        ProcessStartInfo psi = new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        using (Process process = Process.Start(psi))
+        {
+            string output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(180000), "BRIDAVAN_CMD did not end");
+            return output;
+        }
+    }
+}
+
+[CollectionDefinition("servers")]
+public class ServersCollection : ICollectionFixture<LocalServers>
+{
+}
