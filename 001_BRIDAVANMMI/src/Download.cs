@@ -228,8 +228,10 @@ namespace BRIDAVAN_MMI
 
         /// <summary>
         /// Called once per queued file, on success or failure. CountDwd must be incremented on both
-        /// paths, or the wait loops would never end.
+        /// paths, or the wait loops would never end. Transfers end on several worker threads at
+        /// once: one call at a time keeps the counters and the lists whole.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void client_OnDownloadCompleted(object sender, DownloadCompletedArgs e)
         {
             // A file counts as failed only when the status is not "Successful" and

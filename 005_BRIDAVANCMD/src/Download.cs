@@ -254,6 +254,9 @@ namespace BRIDAVAN_CMD
         }
 
         #region Evenement
+        // Transfers end on several worker threads at once: one call at a time keeps the counter and
+        // the lists whole.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private void client_OnDownloadCompleted(object sender, DownloadCompletedArgs e)
         {
             // A transfer counts as failed only when the status is not "Successful" and
