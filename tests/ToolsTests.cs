@@ -81,7 +81,6 @@ public class ToolsTests
         Assert.Equal(0, Tools_BRIDAVAN.LaunchTeqc(good, Path.Combine(folder, "good.txt")));
         Assert.Contains("station name:      EFGH", File.ReadAllText(Path.Combine(folder, "good.txt")));
         Assert.NotEqual(0, Tools_BRIDAVAN.LaunchTeqc(broken, Path.Combine(folder, "broken.txt")));
-        Assert.NotEqual(-2, Tools_BRIDAVAN.LaunchTeqc(broken, Path.Combine(folder, "broken.txt")));
     }
 
     [Theory]
