@@ -40,10 +40,11 @@ namespace Tools
         {
             if (LogFolder == null)
                 return;
+            DateTime now = DateTime.Now;
             lock (LockFile)
             {
-                File.AppendAllText(Path.Combine(LogFolder, LogPrefix + DateTime.Now.ToString("yyyyMMdd") + ".log"),
-                    DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + kind + " " + message + Environment.NewLine);
+                File.AppendAllText(Path.Combine(LogFolder, LogPrefix + now.ToString("yyyyMMdd") + ".log"),
+                    now.ToString("yyyy-MM-dd HH:mm:ss") + " " + kind + " " + message + Environment.NewLine);
             }
         }
     }
