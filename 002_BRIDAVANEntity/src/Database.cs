@@ -182,14 +182,16 @@ namespace BRIDAVAN_Entity
         public static T DeserializeServer<T>(string path)
         {
             // This repeats the same read-and-close pattern as Parameters.Deserialize, including
-            // the open reader on failure and the rethrow that loses the stack trace.
+            // the rethrow that loses the stack trace.
             XmlSerializer serializer = new XmlSerializer(typeof(T));
             try
             {
-                StreamReader reader = new StreamReader(path);
-                T bridavanServer = (T)serializer.Deserialize(reader);
-                reader.Close();
-                return bridavanServer;
+                using (StreamReader reader = new StreamReader(path))
+                {
+                    T bridavanServer = (T)serializer.Deserialize(reader);
+                    reader.Close();
+                    return bridavanServer;
+                }
             }
             catch (Exception ex)
             {
@@ -424,15 +426,16 @@ namespace BRIDAVAN_Entity
         /// <returns></returns>
         public static T Deserialize<T>(string path)
         {
-            // As with the other loaders, the reader is not disposed on error and throw ex resets
-            // the stack trace.
+            // As with the other loaders, throw ex resets the stack trace.
             XmlSerializer serializer = new XmlSerializer(typeof(T));
             try
             {
-                StreamReader reader = new StreamReader(path);
-                T station = (T)serializer.Deserialize(reader);
-                reader.Close();
-                return station;
+                using (StreamReader reader = new StreamReader(path))
+                {
+                    T station = (T)serializer.Deserialize(reader);
+                    reader.Close();
+                    return station;
+                }
             }
             catch (Exception ex)
             {

@@ -70,12 +70,13 @@ namespace BRIDAVAN_Entity
             XmlSerializer serializer = new XmlSerializer(typeof(T));
             try
             {
-                // The reader is closed only after a successful read; when Deserialize throws, the
-                // file stays open until the reader is collected.
-                StreamReader reader = new StreamReader(path);
-                T parameters = (T)serializer.Deserialize(reader);
-                reader.Close();
-                return parameters;
+                // The reader is closed on every path, also when Deserialize throws.
+                using (StreamReader reader = new StreamReader(path))
+                {
+                    T parameters = (T)serializer.Deserialize(reader);
+                    reader.Close();
+                    return parameters;
+                }
             }
             catch (Exception ex)
             {
