@@ -91,6 +91,9 @@ public class ToolsTests
     [InlineData("5°30'00\"E", 5.5)]
     [InlineData("5°30'00\"W", -5.5)]
     [InlineData("45°30.6'N", 45.51)]
+    [InlineData("45°30'N", 45.5)]
+    [InlineData("45° 30'36\"N", 45.51)]
+    [InlineData("0°30'36\"N", 0.51)]
     [InlineData("north", 300)]
     public void CoordinatesAreReadAsDecimalDegrees(string text, double degrees)
     {
@@ -159,5 +162,11 @@ public class ToolsTests
         Assert.Equal(new[] { "[Input]", "FilenameRoverObs /data/abcd075.obs", "FilenameEphemeris /data/igs23055.sp3", "FilenameEphemeris b.sp3", "Mode SPP", "" },
             File.ReadAllLines(output + "//navix_config_spp.ini"));
         Assert.True(File.Exists(positionFile));
+
+        // More files than the template's entries: each gets a line, and the template's other lines stay.
+        Tools_BRIDAVAN.Launch_Navix_SPP("/data/abcd075.obs", new List<Item_Info> { new Item_Info { Name = "1.sp3" }, new Item_Info { Name = "2.sp3" }, new Item_Info { Name = "3.sp3" } }, template, output, Path.Combine(folder, "pop.udt"), ref positionFile);
+
+        Assert.Equal(new[] { "[Input]", "FilenameRoverObs /data/abcd075.obs", "FilenameEphemeris 1.sp3", "FilenameEphemeris 2.sp3", "FilenameEphemeris 3.sp3", "Mode SPP", "" },
+            File.ReadAllLines(output + "//navix_config_spp.ini"));
     }
 }

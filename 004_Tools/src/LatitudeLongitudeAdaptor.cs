@@ -40,7 +40,7 @@ namespace Tools
           }
           else if (prefixe2.IsMatch(i.ToString()))// sinon si on trouve un degré
           {
-            string secondePartie = value.Remove(0, value.IndexOf(i) + 1);
+            string secondePartie = value.Remove(0, value.IndexOf(i) + 1).TrimStart(' ');
             degres = ConvertStringDouble(value.Remove(value.IndexOf(i), value.Length - value.IndexOf(i)));
             //on a trouvé une partie avec des degrés alors on cherche une partie avec des minutes
             foreach (Char j in secondePartie)
@@ -49,10 +49,11 @@ namespace Tools
               {
                 string tiersPartie = secondePartie.Remove(0, secondePartie.IndexOf(j) + 1);
                 minutes = Convert.ToDouble(secondePartie.Remove(secondePartie.IndexOf(j), secondePartie.Length - secondePartie.IndexOf(j)));
-                secondes = ConvertStringDouble(tiersPartie);
+                // No seconds after the minute mark, or only a hemisphere letter, reads as 0 seconds.
+                secondes = tiersPartie.Trim(' ', '"', 'N', 'S', 'E', 'W') == "" ? 0 : ConvertStringDouble(tiersPartie);
 
                 //on applique la formule de conversion en fonction des signes trouvés
-                if (degres > 0)
+                if (degres > 0 || (degres == 0 && !value.StartsWith("-")))
                 {
                   if (secondes < 0)
                   {

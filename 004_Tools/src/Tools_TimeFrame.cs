@@ -457,12 +457,12 @@ namespace Tools
 
             sr.Dispose();
 
-            String[] words = System.Text.RegularExpressions.Regex.Split(data, newline);
+            List<String> words = System.Text.RegularExpressions.Regex.Split(data, newline).ToList();
 
             try
             {
                 //Modify line
-                for (int i = 0; i < words.Length; i++)
+                for (int i = 0; i < words.Count; i++)
                 {
                     // Rewrites the template in place. The rover file line is replaced wherever it
                     // appears.
@@ -474,11 +474,13 @@ namespace Tools
                     {
                         for (int j = 0; j < EpheFiles.Count; j++)
                         {
-                            // Overwrites the FilenameEphemeris line and the lines after it, one
-                            // for each ephemeris file. Following template lines are overwritten if
-                            // the file count is higher than the template's ephemeris entries, and
-                            // an index error is thrown past the end of the file.
-                            words[i + j] = "FilenameEphemeris " + EpheFiles[j].Name;
+                            // Overwrites the template's FilenameEphemeris lines, one for each
+                            // ephemeris file. Files beyond the template's entries get a line of
+                            // their own after them.
+                            if (i + j < words.Count && words[i + j].Contains("FilenameEphemeris"))
+                                words[i + j] = "FilenameEphemeris " + EpheFiles[j].Name;
+                            else
+                                words.Insert(i + j, "FilenameEphemeris " + EpheFiles[j].Name);
                         }
                         break;
                     }
@@ -767,12 +769,13 @@ namespace Tools
                 System.Xml.Serialization.XmlSerializer x = new System.Xml.Serialization.XmlSerializer(typeof(Bridavan_Report));
 
                 // On écrit dans le fichier voulu
-                System.IO.TextWriter writer = new StreamWriter(Path + Report_Name);
-
-                // Serialize class object
-                x.Serialize(writer, report);
-                // On an error the writer is not closed, and false is returned.
-                writer.Close();
+                using (System.IO.TextWriter writer = new StreamWriter(Path + Report_Name))
+                {
+                    // Serialize class object
+                    x.Serialize(writer, report);
+                    // On an error the writer is closed too, and false is returned.
+                    writer.Close();
+                }
 
                 return true;
             }
