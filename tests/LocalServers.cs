@@ -17,17 +17,17 @@ public class LocalServers : IDisposable
 
     public readonly string ServersXml;
     public readonly string AppDir;
+    public readonly int FtpPort = FreePort();
+    public readonly int HttpPort = FreePort();
     private readonly Process Ftp;
     private readonly Process Http;
 
     public LocalServers()
     {
-        int ftpPort = FreePort();
-        int httpPort = FreePort();
-        Ftp = StartPython("-m pyftpdlib -i 127.0.0.1 -p " + ftpPort + " -d \"" + Path.Combine(Data, "server") + "\"", ftpPort);
-        Http = StartPython("-m http.server " + httpPort + " --bind 127.0.0.1 -d \"" + Path.Combine(Data, "server") + "\"", httpPort);
+        Ftp = StartPython("-m pyftpdlib -i 127.0.0.1 -p " + FtpPort + " -d \"" + Path.Combine(Data, "server") + "\"", FtpPort);
+        Http = StartPython("-m http.server " + HttpPort + " --bind 127.0.0.1 -d \"" + Path.Combine(Data, "server") + "\"", HttpPort);
         ServersXml = File.ReadAllText(Path.Combine(Bin, "servers.xml"))
-            .Replace("127.0.0.1:2121", "127.0.0.1:" + ftpPort).Replace("127.0.0.1:8080", "127.0.0.1:" + httpPort);
+            .Replace("127.0.0.1:2121", "127.0.0.1:" + FtpPort).Replace("127.0.0.1:8080", "127.0.0.1:" + HttpPort);
         AppDir = CopyApp(null);
     }
 
@@ -86,9 +86,9 @@ public class LocalServers : IDisposable
 
     /// <summary>
     /// A folder holding BRIDAVAN_CMD.exe, its libraries, settings, stand-ins and databases, with
-    /// servers.xml pointing at these servers.
+    /// servers.xml pointing at these servers (or the one given).
     /// </summary>
-    public string CopyApp(string stationsXml)
+    public string CopyApp(string stationsXml, string serversXml = null)
     {
         string folder = NewFolder();
         foreach (string file in Directory.GetFiles(Bin))
@@ -97,7 +97,7 @@ public class LocalServers : IDisposable
             if (ext == ".exe" || ext == ".dll" || ext == ".config" || ext == ".xsd" || file.EndsWith("stations.xml"))
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
         }
-        File.WriteAllText(Path.Combine(folder, "servers.xml"), ServersXml);
+        File.WriteAllText(Path.Combine(folder, "servers.xml"), serversXml ?? ServersXml);
         if (stationsXml != null)
             File.WriteAllText(Path.Combine(folder, "stations.xml"), stationsXml);
         return folder;

@@ -284,13 +284,6 @@ namespace BRIDAVAN_MMI
             }
             else
             {
-                // Any successful file clears every product flag, not only the flag for its own
-                // type.
-                ClkDwnError = false;
-                BiasDwnError = false;
-                EpheDwnError = false;
-                GpsDwnError = false;
-                GlonassDwnError = false;
                 // A file that failed at a lower priority and now succeeded moves from the failed
                 // list to the downloaded list.
                 if (DataFiles_NotDownloaded.Contains(e.FileID))
@@ -409,9 +402,10 @@ namespace BRIDAVAN_MMI
                 EpheDwnError = true;
                 // && binds tighter than ||. When "ixgnss" is "rd", priorities 0 to 99 are all
                 // tried whatever the flag says. Otherwise the loop continues while EpheDwnError is
-                // true, and the flag is not cleared before each pass here.
+                // true: it is cleared before each pass, so only a failure in that pass sets it again.
                 while (EpheDwnError || priority < 100 && ConfigurationManager.AppSettings["ixgnss"] == "rd")
                 {
+                    EpheDwnError = false;
                     DownloadOtherServer(priority, UrlType.Ephe);
                     priority++;
                 }

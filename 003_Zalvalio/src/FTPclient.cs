@@ -27,8 +27,8 @@ namespace Zalvalio
 
 
 		/// <summary>
-		/// Static, so all instances share one queue. Only the parameterless constructor builds it,
-		/// and each such construction replaces it for every instance.
+		/// Static, so all instances share one queue. The first client built makes it, and every
+		/// later client queues onto it.
 		/// </summary>
 		private static WorkQueue FTPDownload;
 
@@ -91,7 +91,7 @@ namespace Zalvalio
 
 		public FTPclient()
 		{
-			FTPDownload = null;
+			if (FTPDownload != null) return;
 			FTPDownload = new WorkQueue();
 			// The pool below is capped at 5 threads, and RemoveAll walks exactly that many worker
 			// slots.
@@ -100,12 +100,12 @@ namespace Zalvalio
 			FTPDownload.AllWorkCompleted += FTPDownload_AllWorkCompleted;
 		}
 
-		public FTPclient(string Hostname)
+		public FTPclient(string Hostname) : this()
 		{
 			_hostname = Hostname;
 		}
 
-		public FTPclient(string Hostname, string Username, string Password)
+		public FTPclient(string Hostname, string Username, string Password) : this()
 		{
 			_hostname = Hostname;
 			_username = Username;
@@ -152,8 +152,7 @@ namespace Zalvalio
 		}
 
 		/// <summary>
-		/// A handler must be attached to OnNewMessageReceived, or the Invoke below throws. An empty
-		/// listing yields a list with one empty string.
+		/// A failed listing throws. An empty listing yields a list with one empty string.
 		/// </summary>
 		public List<string> ListDirectory(string directory)
 		{
@@ -161,7 +160,7 @@ namespace Zalvalio
 			ftp.Method = WebRequestMethods.Ftp.ListDirectory;
 
 			NewMessageEventArgs argsmessage = new NewMessageEventArgs("List Directory", MessageCode.Success);
-			OnNewMessageReceived.Invoke(this, argsmessage);
+			OnNewMessageReceived?.Invoke(this, argsmessage);
 
 			string str = GetStringResponse(ftp);
 			// Example: "a.txt\r\nb.txt\r\n" becomes "a.txt\rb.txt", which splits to ["a.txt",
@@ -215,8 +214,7 @@ namespace Zalvalio
 
 				if (Proxy != null && Proxy != "")
 				{
-					IWebProxy proxy = ftpWebRequest.Proxy;
-					proxy.GetProxy(new Uri("http://" + Proxy));
+					IWebProxy proxy = new WebProxy(new Uri("http://" + Proxy));
 					ftpWebRequest.Proxy = proxy;
 				}
 				else
@@ -260,7 +258,7 @@ namespace Zalvalio
 			{
 				GetStringResponse(request);
 				NewMessageEventArgs argsmessage = new NewMessageEventArgs("Delete File", MessageCode.Success);
-				OnNewMessageReceived.Invoke(this, argsmessage);
+				OnNewMessageReceived?.Invoke(this, argsmessage);
 			}
 			catch (Exception)
 			{
@@ -271,12 +269,12 @@ namespace Zalvalio
 
 		void m_ThreadFTP_OnNewMessageReceived(object sender, NewMessageEventArgs e)
 		{
-			OnNewMessageReceived.Invoke(sender, e);
+			OnNewMessageReceived?.Invoke(sender, e);
 		}
 
 		void m_ThreadFTP_OnDownloadCompleted(object sender, DownloadCompletedArgs e)
 		{
-			OnDownloadCompleted.Invoke(sender, e);
+			OnDownloadCompleted?.Invoke(sender, e);
 		}
 
 		/// <summary>
@@ -336,7 +334,7 @@ namespace Zalvalio
 
 		/// <summary>
 		/// Reads the whole response body as text and caches the server's welcome and exit messages.
-		/// Any failure returns an empty string instead of throwing.
+		/// A failed request throws to the caller: FtpDelete then returns false.
 		/// </summary>
 		private string GetStringResponse(FtpWebRequest ftp)
 		{
@@ -373,6 +371,7 @@ namespace Zalvalio
 			}
 			catch
 			{
+				throw;
 			}
 			return result;
 		}

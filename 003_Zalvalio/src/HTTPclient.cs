@@ -25,8 +25,8 @@ namespace Zalvalio
 
 
 		/// <summary>
-		/// Static and shared by all instances. Each parameterless construction replaces it, and the
-		/// other constructors leave it untouched.
+		/// Static and shared by all instances. The first client built makes it, and every later
+		/// client queues onto it.
 		/// </summary>
 		private static WorkQueue HTTPDownload;
 
@@ -87,7 +87,7 @@ namespace Zalvalio
 
 		public HTTPclient()
 		{
-			HTTPDownload = null;
+			if (HTTPDownload != null) return;
 			HTTPDownload = new WorkQueue();
 			// The pool below is capped at 5 threads, and RemoveAll walks exactly that many worker
 			// slots.
@@ -96,12 +96,12 @@ namespace Zalvalio
 			HTTPDownload.AllWorkCompleted += HTTPDownload_AllWorkCompleted;
 		}
 
-		public HTTPclient(string Hostname)
+		public HTTPclient(string Hostname) : this()
 		{
 			_hostname = Hostname;
 		}
 
-		public HTTPclient(string Hostname, string Username, string Password)
+		public HTTPclient(string Hostname, string Username, string Password) : this()
 		{
 			_hostname = Hostname;
 			_username = Username;
@@ -187,8 +187,7 @@ namespace Zalvalio
 
 				if (Proxy != null && Proxy != "")
 				{
-					IWebProxy proxy = httpWebRequest.Proxy;
-					proxy.GetProxy(new Uri("http://" + Proxy));
+					IWebProxy proxy = new WebProxy(new Uri("http://" + Proxy));
 					httpWebRequest.Proxy = proxy;
 				}
 				else
@@ -218,12 +217,12 @@ namespace Zalvalio
 
 		void m_ThreadHTTP_OnNewMessageReceived(object sender, NewMessageEventArgs e)
 		{
-			OnNewMessageReceived.Invoke(sender, e);
+			OnNewMessageReceived?.Invoke(sender, e);
 		}
 
 		void m_ThreadHTTP_OnDownloadCompleted(object sender, DownloadCompletedArgs e)
 		{
-			OnDownloadCompleted.Invoke(sender, e);
+			OnDownloadCompleted?.Invoke(sender, e);
 		}
 
 		/// <summary>

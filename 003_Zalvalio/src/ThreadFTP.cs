@@ -72,9 +72,9 @@ namespace Zalvalio
                         {
                             // The local name is targetFI.FullName followed by the last URI
                             // segment, with no separator added. For example, "C:\in\" with
-                            // ".../pub/a.bin" gives "C:\in\a.bin". OpenOrCreate writes from offset
-                            // 0 without truncating an existing file.
-                            using (DownloadFileStream = new FileStream(targetFI.FullName + DownloadFTPRequest.RequestUri.Segments[DownloadFTPRequest.RequestUri.Segments.Length - 1], FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                            // ".../pub/a.bin" gives "C:\in\a.bin". Create empties an existing
+                            // file first.
+                            using (DownloadFileStream = new FileStream(targetFI.FullName + DownloadFTPRequest.RequestUri.Segments[DownloadFTPRequest.RequestUri.Segments.Length - 1], FileMode.Create, FileAccess.ReadWrite))
                             {
                                 try
 								{
@@ -92,16 +92,18 @@ namespace Zalvalio
                                         DownloadFileStream.Write(buffer, 0, bytesRead);
                                         bytesDownload = bytesDownload + bytesRead;
                                     } while (!m_StopFTP && bytesRead != 0);
+                                    // A stop before the end of the stream ends as a failure.
+                                    if (bytesRead != 0) throw new ApplicationException("Stop Request");
 
                                     NewMessageEventArgs argsmessagecompleted = new NewMessageEventArgs(DownloadFTPRequest.RequestUri.ToString() + " : complete", MessageCode.Success);
                                     if (bDetailedLog == true) OnNewMessageReceived.Invoke(this, argsmessagecompleted);
 
-                                    DownloadCompletedArgs args = new DownloadCompletedArgs("Successful", true, DownloadFTPRequest.RequestUri.ToString(), FileID);
-                                    OnDownloadCompleted.Invoke(this, args);
-
                                     DownloadResponseStream.Close();
                                     DownloadFileStream.Flush();
                                     DownloadFileStream.Close();
+
+                                    DownloadCompletedArgs args = new DownloadCompletedArgs("Successful", true, DownloadFTPRequest.RequestUri.ToString(), FileID);
+                                    OnDownloadCompleted.Invoke(this, args);
 
                                     // A null DownloadFileStream marks the success path, so the
                                     // checks after the using blocks skip their extra Close calls.
@@ -113,7 +115,7 @@ namespace Zalvalio
                                     // The file handle is closed before the delete so it is not
                                     // held open.
                                     DownloadFileStream.Close();
-                                    targetFI.Delete();
+                                    File.Delete(DownloadFileStream.Name);
 
                                     DownloadCompletedArgs args = new DownloadCompletedArgs("Error: " + ex.Message, false, DownloadFTPRequest.RequestUri.ToString(), FileID);
                                     OnDownloadCompleted.Invoke(this, args);

@@ -59,9 +59,6 @@ namespace Zalvalio
             // The request is always a GET, whatever the caller set.
             DownloadHTTPRequest.Method = WebRequestMethods.Http.Get;
 
-            // The proxy is cleared here, after HTTPclient has configured it, so the request always
-            // connects directly.
-            DownloadHTTPRequest.Proxy = null;
             // Only text/html is advertised in the Accept header.
             DownloadHTTPRequest.Accept = "text/html";
             // A new container for each item keeps cookies set during redirects with this request
@@ -83,9 +80,9 @@ namespace Zalvalio
                         {
                             // The local name is targetFI.FullName followed by the last URI
                             // segment, with no separator added. For example, "C:\in\" with
-                            // ".../files/a.bin" gives "C:\in\a.bin". OpenOrCreate writes from
-                            // offset 0 without truncating an existing file.
-                            using (DownloadFileStream = new FileStream(targetFI.FullName + DownloadHTTPRequest.RequestUri.Segments[DownloadHTTPRequest.RequestUri.Segments.Length - 1], FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                            // ".../files/a.bin" gives "C:\in\a.bin". Create empties an existing
+                            // file first.
+                            using (DownloadFileStream = new FileStream(targetFI.FullName + DownloadHTTPRequest.RequestUri.Segments[DownloadHTTPRequest.RequestUri.Segments.Length - 1], FileMode.Create, FileAccess.ReadWrite))
                             {
                                 try
                                 {
@@ -103,16 +100,18 @@ namespace Zalvalio
                                         DownloadFileStream.Write(buffer, 0, bytesRead);
                                         bytesDownload = bytesDownload + bytesRead;
                                     } while (!m_StopHTTP && bytesRead != 0);
+                                    // A stop before the end of the stream ends as a failure.
+                                    if (bytesRead != 0) throw new ApplicationException("Stop Request");
 
                                     NewMessageEventArgs argsmessagecompleted = new NewMessageEventArgs(DownloadHTTPRequest.RequestUri.ToString() + " : complete", MessageCode.Success);
                                     if (bDetailedLog == true) OnNewMessageReceived.Invoke(this, argsmessagecompleted);
 
-                                    DownloadCompletedArgs args = new DownloadCompletedArgs("Successful", true, DownloadHTTPRequest.RequestUri.ToString(), FileID);
-                                    OnDownloadCompleted.Invoke(this, args);
-
                                     DownloadResponseStream.Close();
                                     DownloadFileStream.Flush();
                                     DownloadFileStream.Close();
+
+                                    DownloadCompletedArgs args = new DownloadCompletedArgs("Successful", true, DownloadHTTPRequest.RequestUri.ToString(), FileID);
+                                    OnDownloadCompleted.Invoke(this, args);
 
                                     // A null DownloadFileStream marks the success path, so the
                                     // checks after the using blocks skip their extra Close calls.
@@ -124,7 +123,7 @@ namespace Zalvalio
                                     // The file handle is closed before the delete so it is not
                                     // held open.
                                     DownloadFileStream.Close();
-                                    targetFI.Delete();
+                                    File.Delete(DownloadFileStream.Name);
 
                                     DownloadCompletedArgs args = new DownloadCompletedArgs("Error: " + ex.Message, false, DownloadHTTPRequest.RequestUri.ToString(), FileID);
                                     OnDownloadCompleted.Invoke(this, args);

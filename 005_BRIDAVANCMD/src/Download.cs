@@ -312,14 +312,7 @@ namespace BRIDAVAN_CMD
             }
             else
             {
-                // Any single success clears all five auxiliary error flags, whatever type of file
-                // it was.
                 m_StationsDownloaded.Add(e.Message.Split('/')[e.Message.Split('/').Length - 1]);
-                ClkDwnError = false;
-                BiasDwnError = false;
-                EpheDwnError = false;
-                GpsDwnError = false;
-                GlonassDwnError = false;
 
                 if (DataFiles_NotDownloaded.Contains(e.FileID))
                 {
@@ -493,7 +486,8 @@ namespace BRIDAVAN_CMD
         /// </summary>
         public void RemoveAllThread()
         {
-            // Only the clients stored in the fields by the last Downloading call are stopped.
+            // The clients share one queue for each protocol, so the ones stored by the last
+            // Downloading call stop every transfer.
             if (ftpClient != null)
             {
                 ftpClient.RemoveAll();

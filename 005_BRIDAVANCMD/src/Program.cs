@@ -189,8 +189,8 @@ namespace BRIDAVAN_CMD
                 // Schema violations are reported through this handler rather than thrown, so the
                 // loop below reads the whole document and logs every error.
                 settingsportal.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(XmlValidationError);
-                XmlReader vr = XmlReader.Create(xmlPath, settingsportal);
-                while (vr.Read()) ;
+                using (XmlReader vr = XmlReader.Create(xmlPath, settingsportal))
+                    while (vr.Read()) ;
             }
             catch (Exception ex)
             {
