@@ -151,9 +151,7 @@ public class DownloadTests
     {
         string serversXml = Path.Combine(LocalServers.NewFolder(), "servers.xml");
         // No ephemeris file at any priority; one GPS file missing at priority 0, found over HTTP at 1.
-        File.WriteAllText(serversXml, Servers.ServersXml.Replace("products/{wwww}/igs{wwww}{wd}.sp3", "missing/{wwww}/igs{wwww}{wd}.sp3")
-            .Replace("format=\"brdc/{yyyy}/{ddd}/brdc{ddd}0.{yy}n\"", "format=\"brdc/{yyyy}/{ddd}/brdc{ddd}9.{yy}n.Z%/brdc/{yyyy}/{ddd}/brdc{ddd}0.{yy}n\"")
-            .Replace("</gps>", "<url priority=\"1\" format=\"brdc/{yyyy}/{ddd}/brdc{ddd}0.{yy}n\" value=\"http://127.0.0.1:" + Servers.HttpPort + "\" extension=\".Z\" /></gps>"));
+        File.WriteAllText(serversXml, Servers.GpsFallbackServersXml().Replace("products/{wwww}/igs{wwww}{wd}.sp3", "missing/{wwww}/igs{wwww}{wd}.sp3"));
         ServerCollection servers = ServerCollection.DeserializeServer<ServerCollection>(serversXml);
         Station abcd = StationCollection.Deserialize<StationCollection>(Path.Combine(LocalServers.Bin, "stations.xml")).List_Station.Find(s => s.id == "ABCD");
         string outPath = LocalServers.NewFolder();

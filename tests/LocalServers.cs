@@ -38,6 +38,17 @@ public class LocalServers : IDisposable
     }
 
     /// <summary>
+    /// ServersXml with a GPS file missing at priority 0, ahead of the one that exists, and that one
+    /// served over HTTP at priority 1.
+    /// </summary>
+    public string GpsFallbackServersXml()
+    {
+        return ServersXml
+            .Replace("format=\"brdc/{yyyy}/{ddd}/brdc{ddd}0.{yy}n\"", "format=\"brdc/{yyyy}/{ddd}/brdc{ddd}9.{yy}n.Z%/brdc/{yyyy}/{ddd}/brdc{ddd}0.{yy}n\"")
+            .Replace("</gps>", "<url priority=\"1\" format=\"brdc/{yyyy}/{ddd}/brdc{ddd}0.{yy}n\" value=\"http://127.0.0.1:" + HttpPort + "\" extension=\".Z\" /></gps>");
+    }
+
+    /// <summary>
     /// Starts /usr/bin/python3 with these arguments and waits until the port answers.
     /// </summary>
     public static Process StartPython(string arguments, int port)

@@ -111,11 +111,7 @@ public class ProgramTests
     [Fact]
     public void GpsFileMissingAtOnePriorityIsFetchedFromTheNext()
     {
-        // Priority 0 holds a missing file before the one that exists; priority 1 serves it over HTTP.
-        string servers = Servers.ServersXml
-            .Replace("format=\"brdc/{yyyy}/{ddd}/brdc{ddd}0.{yy}n\"", "format=\"brdc/{yyyy}/{ddd}/brdc{ddd}9.{yy}n.Z%/brdc/{yyyy}/{ddd}/brdc{ddd}0.{yy}n\"")
-            .Replace("</gps>", "<url priority=\"1\" format=\"brdc/{yyyy}/{ddd}/brdc{ddd}0.{yy}n\" value=\"http://127.0.0.1:" + Servers.HttpPort + "\" extension=\".Z\" /></gps>");
-        string log = LocalServers.Run(Servers.CopyApp(null, servers), "<outPath>" + LocalServers.Win(LocalServers.NewFolder()) + "</outPath><stations>ABCD</stations>" + Dates);
+        string log = LocalServers.Run(Servers.CopyApp(null, Servers.GpsFallbackServersXml()), "<outPath>" + LocalServers.Win(LocalServers.NewFolder()) + "</outPath><stations>ABCD</stations>" + Dates);
 
         Assert.Contains("/brdc/2024/075/brdc0759.24n.Z : failed", log);
         Assert.Contains("http://127.0.0.1:" + Servers.HttpPort + "/brdc/2024/075/brdc0750.24n.Z : complete", log);
