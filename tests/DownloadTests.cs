@@ -13,7 +13,7 @@ using Zalvalio;
 using Xunit;
 
 /// <summary>
-/// The 003 FTP client and the 001 Download class against local servers.
+/// The Zalvalio FTP client and the BRIDAVAN_MMI Download class against local servers.
 /// </summary>
 [Collection("servers")]
 public class DownloadTests

@@ -7,7 +7,7 @@ using Tools;
 using Xunit;
 
 /// <summary>
-/// The 004 tools as the program calls them: archives, external programs (their stand-ins next to
+/// The tools of the Tools library as the program calls them: archives, external programs (their stand-ins next to
 /// Tools.dll), coordinates, file names and RINEX headers.
 /// </summary>
 public class ToolsTests
