@@ -549,7 +549,7 @@ namespace BRIDAVAN_CMD
                             Item_Info item = new Item_Info();
                             item.FullName = fi.FullName;
                             item.Name = fi.Name;
-                            UncompressedFile.Add(ExtractData.Unzip_File(item, MyParameters.OutPath + RinexFolder));
+                            UncompressedFile.Add(ExtractData.Gunzip_File(item, MyParameters.OutPath + RinexFolder));
                         }
                         else if (Tools_BRIDAVAN.CheckSignature(fi.FullName, 4, "50-4B-03-04") ||
                             Tools_BRIDAVAN.CheckSignature(fi.FullName, 6, "50-4B-4C-49-54-45") ||
@@ -559,7 +559,7 @@ namespace BRIDAVAN_CMD
                             Tools_BRIDAVAN.CheckSignature(fi.FullName, 6, "57-69-6E-5A-69-70") ||
                             Tools_BRIDAVAN.CheckSignature(fi.FullName, 8, "50-4B-03-04-14-00-01-00"))
                         {
-                            UncompressedFile = ExtractData.Unzip_File2(new Item_Info { FullName = fi.FullName, Name = fi.Name }, MyParameters.OutPath + RinexFolder);
+                            UncompressedFile = ExtractData.Unzip_File(new Item_Info { FullName = fi.FullName, Name = fi.Name }, MyParameters.OutPath + RinexFolder);
                         }
                         else
                         {

@@ -7,8 +7,8 @@ using BRIDAVAN_Entity;
 namespace Tools
 {
     /// <summary>
-    /// Archive readers: the stream itself decodes Unix compress (.Z, LZW); Unzip_File gunzips and
-    /// Unzip_File2 extracts a zip. Paths given back are folder + name.
+    /// Archive readers: the stream itself decodes Unix compress (.Z, LZW); Gunzip_File gunzips and
+    /// Unzip_File extracts a zip. Paths given back are folder + name.
     /// </summary>
     public class ExtractData : ICSharpCode.SharpZipLib.Lzw.LzwInputStream
     {
@@ -19,7 +19,7 @@ namespace Tools
         /// <summary>
         /// Gunzips item.FullName into folder, under its name without the last extension.
         /// </summary>
-        public static string Unzip_File(Item_Info item, string folder)
+        public static string Gunzip_File(Item_Info item, string folder)
         {
             string target = folder + Path.GetFileNameWithoutExtension(item.Name);
             using (Stream source = new GZipInputStream(File.OpenRead(item.FullName)))
@@ -33,7 +33,7 @@ namespace Tools
         /// <summary>
         /// Extracts every file entry of the zip item.FullName into folder.
         /// </summary>
-        public static List<string> Unzip_File2(Item_Info item, string folder)
+        public static List<string> Unzip_File(Item_Info item, string folder)
         {
             List<string> result = new List<string>();
             using (ZipFile zip = new ZipFile(item.FullName))

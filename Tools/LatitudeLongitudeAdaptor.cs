@@ -9,11 +9,11 @@ namespace Tools
   {
     public static double ConvLatLongHe2Dec(string value)
     {
-      Regex prefixe = new Regex("^[,.]");
+      Regex separateurDecimal = new Regex("^[,.]");
       // A space also counts as a degree or minute separator, so "45 30 36" splits like "45°30'36".
-      Regex prefixe2 = new Regex("^[°dD ]");
-      Regex prefixe3 = new Regex("^['mM ]");
-      Regex unSeul = new Regex("N{1}|S{1}|E{1}|W{1}");
+      Regex separateurDegres = new Regex("^[°dD ]");
+      Regex separateurMinutes = new Regex("^['mM ]");
+      Regex hemisphere = new Regex("N{1}|S{1}|E{1}|W{1}");
       double degres = 0;
       double minutes = 0;
       double secondes = 0;
@@ -26,7 +26,7 @@ namespace Tools
       value = value.TrimStart(' ');
       value = value.TrimEnd(' ');
       // on vérifie si on a bien un format pour lequel la conversion est nécessaire
-      if (!unSeul.IsMatch(value) || (!value.Contains('+') && !value.Contains('-')))
+      if (!hemisphere.IsMatch(value) || (!value.Contains('+') && !value.Contains('-')))
       {
         //on boucle sur la chaine de caractère pour déterminer le séparateur utilisé
         // on arrête la boucle quand on l'a trouvé
@@ -34,18 +34,18 @@ namespace Tools
         {
           // A comma or dot met before any degree separator means the whole text is a plain
           // decimal.
-          if (prefixe.IsMatch(i.ToString()))//si on trouve une virgule on ne convertit pas 
+          if (separateurDecimal.IsMatch(i.ToString()))//si on trouve une virgule on ne convertit pas 
           {
             resultat = ConvertStringDouble(value);
           }
-          else if (prefixe2.IsMatch(i.ToString()))// sinon si on trouve un degré
+          else if (separateurDegres.IsMatch(i.ToString()))// sinon si on trouve un degré
           {
             string secondePartie = value.Remove(0, value.IndexOf(i) + 1).TrimStart(' ');
             degres = ConvertStringDouble(value.Remove(value.IndexOf(i), value.Length - value.IndexOf(i)));
             //on a trouvé une partie avec des degrés alors on cherche une partie avec des minutes
             foreach (Char j in secondePartie)
             {
-              if (prefixe3.IsMatch(j.ToString()))// si on trouve bien des minutes on traite direct les secondes
+              if (separateurMinutes.IsMatch(j.ToString()))// si on trouve bien des minutes on traite direct les secondes
               {
                 string tiersPartie = secondePartie.Remove(0, secondePartie.IndexOf(j) + 1);
                 minutes = Convert.ToDouble(secondePartie.Remove(secondePartie.IndexOf(j), secondePartie.Length - secondePartie.IndexOf(j)));
@@ -72,7 +72,7 @@ namespace Tools
                 }
                 break;
               }
-              else if (prefixe.IsMatch(j.ToString()))//sinon si on trouve une virgule on présentera que les degrés et les minutes
+              else if (separateurDecimal.IsMatch(j.ToString()))//sinon si on trouve une virgule on présentera que les degrés et les minutes
               {
                 minutes = ConvertStringDouble(secondePartie);
                 if (degres < 0)

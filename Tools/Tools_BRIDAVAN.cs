@@ -103,16 +103,14 @@ namespace Tools
             Int32 NbDaysIn4YearsGPSLeap = 1461;
             Double NbWeekIn4Y = NbDaysIn4YearsGPSLeap / 7.0;
             Double indexYear = week / NbWeekIn4Y;
-            Int32 tmp;
-
-            tmp = (Int32)indexYear;
-            Int32 RestYearFromNbDay = (Int32)Math.Round((indexYear - Convert.ToDouble(tmp)) * NbDaysIn4YearsGPSLeap);
+            Int32 Nb4Years = (Int32)indexYear;
+            Int32 RestYearFromNbDay = (Int32)Math.Round((indexYear - Nb4Years) * NbDaysIn4YearsGPSLeap);
             // The fraction of the block divided by 0.25 gives the year inside the block, from 0 to
             // 3. For example, week 1000 is about 4.789 blocks, so the year is 1980 + 16 + 3 =
             // 1999.
-            Int32 Year = 1980 + tmp * 4 + (Int32)((indexYear - Convert.ToDouble(tmp)) / 0.25);
+            Int32 Year = 1980 + Nb4Years * 4 + (Int32)((indexYear - Nb4Years) / 0.25);
             Int32 NbDaysFromDate = 0;
-            if (indexYear - tmp < 0.25)
+            if (indexYear - Nb4Years < 0.25)
             {
                 NbDaysFromDate = RestYearFromNbDay;
             }
@@ -121,7 +119,7 @@ namespace Tools
                 // Inside a four-year block, this removes the 366 days of the first year and 365
                 // days for each later year that has already passed. At 0.6 of a block, the day
                 // count is 877 minus 366 minus 365, which gives day 146 of the third year.
-                NbDaysFromDate = RestYearFromNbDay - ((((Int32)((indexYear - tmp) / 0.25) - 1) * 365) + 366);
+                NbDaysFromDate = RestYearFromNbDay - ((((Int32)((indexYear - Nb4Years) / 0.25) - 1) * 365) + 366);
             }
 
             Double indexDay = pow / 3600 / 24;
@@ -164,7 +162,7 @@ namespace Tools
             sr.Dispose();
 
             String[] words = System.Text.RegularExpressions.Regex.Split(data, newline);
-            Boolean bUndultion = false;
+            Boolean bStartDateRead = false;
 
             Int32 indexLat = 0;
             Int32 indexLong = 0;
@@ -200,13 +198,12 @@ namespace Tools
                                 break;
                             }
 
-                            CultureInfo myCInfo = null;
-                            myCInfo = CultureInfo.CreateSpecificCulture("en-US");
+                            CultureInfo myCInfo = CultureInfo.CreateSpecificCulture("en-US");
 
-                            if (!bUndultion)
+                            if (!bStartDateRead)
                             {
                                 StartDate = ConvertWeekPowToDate(Convert.ToDouble(sep[indexWNC], myCInfo), Convert.ToDouble(sep[indexTOW], myCInfo));
-                                bUndultion = true;
+                                bStartDateRead = true;
                             }
 
                             // Rows with an empty position or height field are skipped as
@@ -255,7 +252,7 @@ namespace Tools
             sr.Dispose();
 
             String[] words = System.Text.RegularExpressions.Regex.Split(data, newline);
-            Boolean bUndultion = false;
+            Boolean bStartDateRead = false;
 
             Int32 indexLat = 0;
             Int32 indexLong = 0;
@@ -290,10 +287,9 @@ namespace Tools
                                 break;
                             }
 
-                            CultureInfo myCInfo = null;
-                            myCInfo = CultureInfo.CreateSpecificCulture("en-US");
+                            CultureInfo myCInfo = CultureInfo.CreateSpecificCulture("en-US");
 
-                            if (!bUndultion)
+                            if (!bStartDateRead)
                             {
                                 //08/12/2012 00:00:32.584   49.090129   3.046407   63.839200
 
@@ -304,7 +300,7 @@ namespace Tools
                                                          Convert.ToInt32(sep[indexTime].Split(':')[1], myCInfo),
                                                          Convert.ToInt32(sep[indexTime].Split(':')[2].Split('.')[0], myCInfo));
 
-                                bUndultion = true;
+                                bStartDateRead = true;
                             }
 
 
@@ -383,7 +379,7 @@ namespace Tools
                                 if (i >= 5)
                                     break;
 
-                                time[i] = int.Parse(currentSep);
+                                time[i] = output;
                                 i++;
                             }
                         }
@@ -414,7 +410,7 @@ namespace Tools
                                 if (i >= 5)
                                     break;
 
-                                time[i] = int.Parse(currentSep);
+                                time[i] = output;
                                 i++;
                             }
                         }
@@ -839,7 +835,7 @@ namespace Tools
             {
                 Item_Info currentItem = new Item_Info();
 
-                String[] s = urlPath.Split(Convert.ToChar("/"));
+                String[] s = urlPath.Split('/');
                 // The name is the text after the last '/', so a path ending in '/' gives an empty
                 // name.
                 currentItem.Name = s[s.Length - 1];
@@ -905,7 +901,7 @@ namespace Tools
 
         /// <summary>
         /// Builds one output SBF path name from a set of station files, using a 4-character station
-        /// code, a 3-digit day field, one session letter and an hour-style field after the dot.
+        /// code, a 3-digit day field, one session letter and the two-digit year after the dot.
         /// Rinex files, with crx or rnx in the extension, return at once with that file's own name
         /// and an .sbf extension. Any parse error gives an empty string.
         /// </summary>
@@ -913,20 +909,20 @@ namespace Tools
         {
             String[] fileSplit;
             String Sta = "";
-            Int32 MinVsession = 400;
-            Int32 MaxVsession = 0;
+            Int32 MinDay = 400;
+            Int32 MaxDay = 0;
             Int32 MaxSession = 0;
             // This starts at 30, which is above any letter index from 0 to 25. If it is still 30
             // at the end, no file had a lettered session.
             Int32 MinSession = 30;
 
-            Int32 minHour = 9999;
-            Int32 maxHour = 0;
+            Int32 minYear = 9999;
+            Int32 maxYear = 0;
 
-            String strHour = "";
+            String strDay = "";
             String firstSes = "";
             String secondSes = "";
-            String minutesFileName = "";
+            String yearFileName = "";
 
 
             try
@@ -945,47 +941,47 @@ namespace Tools
 
                     // The first four characters of the name are the station code. All files are
                     // taken to share one station, since only the last one is kept.
-                    Sta = fileSplit[fileSplit.Length - 1].Remove(4);
-                    if (Convert.ToInt32(fileSplit[fileSplit.Length - 1].Substring(4, 3)) < MinVsession)
+                    Sta = fileName.Remove(4);
+                    if (Convert.ToInt32(fileName.Substring(4, 3)) < MinDay)
                     {
-                        MinVsession = Convert.ToInt32(fileSplit[fileSplit.Length - 1].Substring(4, 3));
+                        MinDay = Convert.ToInt32(fileName.Substring(4, 3));
                     }
 
-                    if (Convert.ToInt32(fileSplit[fileSplit.Length - 1].Substring(4, 3)) > MaxVsession)
+                    if (Convert.ToInt32(fileName.Substring(4, 3)) > MaxDay)
                     {
-                        MaxVsession = Convert.ToInt32(fileSplit[fileSplit.Length - 1].Substring(4, 3));
+                        MaxDay = Convert.ToInt32(fileName.Substring(4, 3));
                     }
 
                     // A '0' in position 7 marks a daily file and is left out of the session range.
                     // A letter gives its index in alpha, from 0 to 25.
-                    if (fileSplit[fileSplit.Length - 1].Substring(7, 1) != "0" && alpha.ToList<char>().IndexOf(Convert.ToChar(fileSplit[fileSplit.Length - 1].Substring(7, 1))) > MaxSession)
+                    if (fileName.Substring(7, 1) != "0" && alpha.ToList<char>().IndexOf(Convert.ToChar(fileName.Substring(7, 1))) > MaxSession)
                     {
-                        MaxSession = alpha.ToList<char>().IndexOf(Convert.ToChar(fileSplit[fileSplit.Length - 1].Substring(7, 1)));
+                        MaxSession = alpha.ToList<char>().IndexOf(Convert.ToChar(fileName.Substring(7, 1)));
                     }
 
-                    if (fileSplit[fileSplit.Length - 1].Substring(7, 1) != "0" && alpha.ToList<char>().IndexOf(Convert.ToChar(fileSplit[fileSplit.Length - 1].Substring(7, 1))) < MinSession)
+                    if (fileName.Substring(7, 1) != "0" && alpha.ToList<char>().IndexOf(Convert.ToChar(fileName.Substring(7, 1))) < MinSession)
                     {
-                        MinSession = alpha.ToList<char>().IndexOf(Convert.ToChar(fileSplit[fileSplit.Length - 1].Substring(7, 1)));
+                        MinSession = alpha.ToList<char>().IndexOf(Convert.ToChar(fileName.Substring(7, 1)));
                     }
 
-                    if (Convert.ToInt32(fileSplit[fileSplit.Length - 1].Split('.')[1].Substring(0, 2)) < minHour)
+                    if (Convert.ToInt32(fileName.Split('.')[1].Substring(0, 2)) < minYear)
                     {
-                        minHour = Convert.ToInt32(fileSplit[fileSplit.Length - 1].Split('.')[1].Substring(0, 2));
+                        minYear = Convert.ToInt32(fileName.Split('.')[1].Substring(0, 2));
                     }
 
-                    if (Convert.ToInt32(fileSplit[fileSplit.Length - 1].Split('.')[1].Substring(0, 2)) > maxHour)
+                    if (Convert.ToInt32(fileName.Split('.')[1].Substring(0, 2)) > maxYear)
                     {
-                        maxHour = Convert.ToInt32(fileSplit[fileSplit.Length - 1].Split('.')[1].Substring(0, 2));
+                        maxYear = Convert.ToInt32(fileName.Split('.')[1].Substring(0, 2));
                     }
                 }
 
-                // When the files span more than one hour value, the name uses the lowest hour and
-                // the highest day. When they share one hour, it uses that hour and the lowest day.
+                // When the files span more than one year, the name uses the lowest year and the
+                // highest day. When they share one year, it uses that year and the lowest day.
                 // The session letters run from the highest down to the lowest.
-                if (minHour != maxHour)
+                if (minYear != maxYear)
                 {
-                    minutesFileName = minHour.ToString() + "_";
-                    strHour = MaxVsession.ToString();
+                    yearFileName = minYear.ToString() + "_";
+                    strDay = MaxDay.ToString();
                     if (MinSession != 30)
                     {
                         secondSes = alpha[MaxSession].ToString().ToLower();
@@ -994,9 +990,9 @@ namespace Tools
                 }
                 else
                 {
-                    minutesFileName = maxHour.ToString() + "_";
-                    strHour = MinVsession.ToString();
-                    if (MaxVsession != MinVsession && MinSession != 30)
+                    yearFileName = maxYear.ToString() + "_";
+                    strDay = MinDay.ToString();
+                    if (MaxDay != MinDay && MinSession != 30)
                     {
                         secondSes = alpha[MaxSession].ToString().ToLower();
                         firstSes = alpha[MinSession].ToString().ToLower();
@@ -1014,19 +1010,19 @@ namespace Tools
                 String FileSbf = "";
 
                 // Pads the day field to three digits, so 7 becomes "007" and 45 becomes "045".
-                if (Convert.ToInt32(strHour) < 10)
+                if (Convert.ToInt32(strDay) < 10)
                 {
-                    FileSbf = OutFolder + Sta + "00" + strHour + secondSes + firstSes + "." + minutesFileName;
+                    FileSbf = OutFolder + Sta + "00" + strDay + secondSes + firstSes + "." + yearFileName;
                 }
                 else
                 {
-                    if (Convert.ToInt32(strHour) < 100)
+                    if (Convert.ToInt32(strDay) < 100)
                     {
-                        FileSbf = OutFolder + Sta + "0" + strHour + secondSes + firstSes + "." + minutesFileName;
+                        FileSbf = OutFolder + Sta + "0" + strDay + secondSes + firstSes + "." + yearFileName;
                     }
                     else
                     {
-                        FileSbf = OutFolder + Sta + strHour + secondSes + firstSes + "." + minutesFileName;
+                        FileSbf = OutFolder + Sta + strDay + secondSes + firstSes + "." + yearFileName;
                     }
                 }
                 return FileSbf;
@@ -1091,12 +1087,12 @@ namespace Tools
                         // This builds the week number as whole four-year blocks of 208.714 weeks,
                         // less 6/7 of a week for the days between 1 January 1980 and the start of
                         // week 0 on the Sunday.
-                        double nbWYearCutted = ((double)nbWeekPow4Y * nbW4Year_Int) - 0.8571428571428571;
+                        double nbWYearCutted = (nbWeekPow4Y * nbW4Year_Int) - 0.8571428571428571;
 
                         double AddweekBissextile = 0.0;
                         // Sunday starts a new week, so a seventh of a week is added to push a
                         // Sunday over into the next week number.
-                        if ((int)Date.DayOfWeek == 0)
+                        if (Date.DayOfWeek == DayOfWeek.Sunday)
                         {
                             AddweekBissextile = 0.14285714285714285;
                         }

@@ -21,8 +21,8 @@ public class ToolsTests
         string compressed;
         using (StreamReader reader = new StreamReader(new ExtractData(File.OpenRead(Path.Combine(Rinex, "abcd0750.24d.Z")))))
             compressed = reader.ReadToEnd();
-        string gzip = ExtractData.Unzip_File(new Item_Info { FullName = Path.Combine(Rinex, "efgh075a.24o.gz"), Name = "efgh075a.24o.gz" }, folder);
-        List<string> zip = ExtractData.Unzip_File2(new Item_Info { FullName = Path.Combine(Rinex, "efgh075b.zip"), Name = "efgh075b.zip" }, folder);
+        string gzip = ExtractData.Gunzip_File(new Item_Info { FullName = Path.Combine(Rinex, "efgh075a.24o.gz"), Name = "efgh075a.24o.gz" }, folder);
+        List<string> zip = ExtractData.Unzip_File(new Item_Info { FullName = Path.Combine(Rinex, "efgh075b.zip"), Name = "efgh075b.zip" }, folder);
 
         Assert.StartsWith("1.0                 COMPACT RINEX FORMAT", compressed);
         Assert.Contains("ABCD", compressed);
