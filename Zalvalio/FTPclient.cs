@@ -343,7 +343,6 @@ namespace Zalvalio
 			{
 				using (FtpWebResponse response = (FtpWebResponse)ftp.GetResponse())
 				{
-					Int64 size = response.ContentLength;
 					using (Stream datastream = response.GetResponseStream())
 					{
 						using (StreamReader sr = new StreamReader(datastream))

@@ -85,12 +85,10 @@ namespace Zalvalio
                                     // 0 marks the end of the stream.
                                     byte[] buffer = new byte[2048];
                                     int bytesRead = 0;
-                                    long bytesDownload = 0;
                                     do
                                     {
                                         bytesRead = DownloadResponseStream.Read(buffer, 0, buffer.Length);
                                         DownloadFileStream.Write(buffer, 0, bytesRead);
-                                        bytesDownload = bytesDownload + bytesRead;
                                     } while (!m_StopFTP && bytesRead != 0);
                                     // A stop before the end of the stream ends as a failure.
                                     if (bytesRead != 0) throw new ApplicationException("Stop Request");

@@ -63,8 +63,7 @@ namespace Zalvalio
             DownloadHTTPRequest.Accept = "text/html";
             // A new container for each item keeps cookies set during redirects with this request
             // and does not share them across downloads.
-            CookieContainer MSOSearchCookie = new CookieContainer();
-            DownloadHTTPRequest.CookieContainer = MSOSearchCookie;
+            DownloadHTTPRequest.CookieContainer = new CookieContainer();
             // This setting is process-wide: it changes every later HTTPS connection in the
             // application domain and offers only TLS 1.2. It is assigned again on each run, before
             // the request is sent.
@@ -93,12 +92,10 @@ namespace Zalvalio
                                     // 0 marks the end of the stream.
                                     byte[] buffer = new byte[2048];
                                     int bytesRead = 0;
-                                    long bytesDownload = 0;
                                     do
                                     {
                                         bytesRead = DownloadResponseStream.Read(buffer, 0, buffer.Length);
                                         DownloadFileStream.Write(buffer, 0, bytesRead);
-                                        bytesDownload = bytesDownload + bytesRead;
                                     } while (!m_StopHTTP && bytesRead != 0);
                                     // A stop before the end of the stream ends as a failure.
                                     if (bytesRead != 0) throw new ApplicationException("Stop Request");
