@@ -103,17 +103,13 @@ namespace BRIDAVAN_CMD
             // The scheme prefix of the URL decides between the HTTP and the FTP client.
             if (url.Value.StartsWith("https://") || url.Value.StartsWith("http://"))
             {
-                httpClient = null;
-                httpClient = new HTTPclient();
                 // Every server, FTP or HTTP, uses the same "user" and "password" app settings.
                 httpClient = new HTTPclient(url.Value, ConfigurationManager.AppSettings["user"], ConfigurationManager.AppSettings["password"]);
 
                 //attach events handlers
                 httpClient.OnNewMessageReceived += new ThreadHTTP.NewMessageHandler(client_OnNewMessageReceived);
                 httpClient.OnDownloadCompleted += new ThreadHTTP.DownloadCompletedHandler(client_OnDownloadCompleted);
-                List<Item_Info> l = new List<Item_Info>();
-                l.AddRange(Tools_BRIDAVAN.GetListItem(listPath));
-                foreach (Item_Info item in l)
+                foreach (Item_Info item in Tools_BRIDAVAN.GetListItem(listPath))
                 {
                     count++;
                     //Download the requested file
@@ -125,8 +121,6 @@ namespace BRIDAVAN_CMD
             }
             else
             {
-                ftpClient = null;
-                ftpClient = new FTPclient();
                 ftpClient = new FTPclient(url.Value, ConfigurationManager.AppSettings["user"], ConfigurationManager.AppSettings["password"]);
                 //attach events handlers
                 ftpClient.OnNewMessageReceived += new ThreadFTP.NewMessageHandler(client_OnNewMessageReceived);
@@ -134,10 +128,8 @@ namespace BRIDAVAN_CMD
 
                 // Active FTP is used only when "ftpConnectionMode" is exactly "active". Any other
                 // value, or a missing setting, gives passive mode.
-                bool ActiveMode = ConfigurationManager.AppSettings["ftpConnectionMode"] == "active" ? true : false;
-                List<Item_Info> l = new List<Item_Info>();
-                l.AddRange(Tools_BRIDAVAN.GetListItem(listPath));
-                foreach (Item_Info item in l)
+                bool ActiveMode = ConfigurationManager.AppSettings["ftpConnectionMode"] == "active";
+                foreach (Item_Info item in Tools_BRIDAVAN.GetListItem(listPath))
                 {
                     count++;
                     //Download the requested file
@@ -157,7 +149,7 @@ namespace BRIDAVAN_CMD
         /// <param name="type"></param>
         private void DownloadOtherServer(int priority, UrlType type)
         {
-            Url url = new Url();
+            Url url = null;
             Station station = null;
             switch (type)
             {
@@ -197,10 +189,6 @@ namespace BRIDAVAN_CMD
             }
             if (url != null)
             {
-                FTPclient ftpClient = new FTPclient();
-                HTTPclient httpClient  = new HTTPclient();
-
-                List<string> StrList = new List<string>();
                 int count = 0;
                 // The completion counter is reset before each batch, so the wait below compares
                 // only this batch's files.
@@ -220,7 +208,6 @@ namespace BRIDAVAN_CMD
         private void Download_Station(List<Station> liststa, int priority)
         {
             int count = 0;
-            Server LocServer = new Server();
             foreach (Station sta in liststa)
             {
                 Url url;
@@ -249,7 +236,6 @@ namespace BRIDAVAN_CMD
             CountDwd = 0;
             // A new list is created instead of cleared, because Station_Detected now points at the
             // old list.
-            StationDwnError = null;
             StationDwnError = new List<Station>();
         }
 

@@ -18,13 +18,13 @@ namespace BRIDAVAN_CMD
         private const string SBFFolder = @"SBF\";
         private const double DeltaLat = 0.009009009;
         private const string ixgnssFolder = @"iXGNSS\";
-        private List<BRIDAVAN_Entity.Item_Info> RinexFiles = new List<BRIDAVAN_Entity.Item_Info>();
-        private List<BRIDAVAN_Entity.Item_Info> ClkFiles = new List<BRIDAVAN_Entity.Item_Info>();
-        private List<BRIDAVAN_Entity.Item_Info> BiasFiles = new List<BRIDAVAN_Entity.Item_Info>();
-        private List<BRIDAVAN_Entity.Item_Info> EpheFiles = new List<BRIDAVAN_Entity.Item_Info>();
-        private List<BRIDAVAN_Entity.Item_Info> BrdcFiles = new List<BRIDAVAN_Entity.Item_Info>();
+        private List<Item_Info> RinexFiles = new List<Item_Info>();
+        private List<Item_Info> ClkFiles = new List<Item_Info>();
+        private List<Item_Info> BiasFiles = new List<Item_Info>();
+        private List<Item_Info> EpheFiles = new List<Item_Info>();
+        private List<Item_Info> BrdcFiles = new List<Item_Info>();
 
-        private BRIDAVAN_Entity.Bridavan_Report Report = new BRIDAVAN_Entity.Bridavan_Report();
+        private Bridavan_Report Report = new Bridavan_Report();
 
         private Download CDownload;
         private DateTime StartDate;
@@ -35,10 +35,10 @@ namespace BRIDAVAN_CMD
         private bool Result_Init = true;
 
         private static string message = "";
-        private static string PathForder = "";
-        private static BRIDAVAN_Entity.Parameters MyParameters;
-        private static BRIDAVAN_Entity.StationCollection ListStation = new StationCollection();
-        private static BRIDAVAN_Entity.ServerCollection ListServer = new ServerCollection();
+        private static string PathFolder = "";
+        private static Parameters MyParameters;
+        private static StationCollection ListStation = new StationCollection();
+        private static ServerCollection ListServer = new ServerCollection();
         private static List<Coordinate> ListCoordinate = new List<Coordinate>();
         private static List<Station> Station_Detected = new List<Station>();
 
@@ -47,25 +47,25 @@ namespace BRIDAVAN_CMD
             Program prog = new Program();
             try
             {
-                Logger.SetLogFile(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\Log", "BRIDAVAN_CMD_");
+                Logger.SetLogFile(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Log", "BRIDAVAN_CMD_");
                 Log_CMD.FormatLogger(MessageCode.USR, "BRIDAVAN CMD started");
                 if (args.Length > 0)
                 {
                     // All arguments are joined with no separator before deserializing. A parameter
                     // path split by the shell at spaces comes back without those spaces.
-                    MyParameters = BRIDAVAN_Entity.Parameters.Deserialize<Parameters>(prog.InitArgs(args).TrimStart(new char[] { }).TrimEnd(new char[] { }));
+                    MyParameters = Parameters.Deserialize<Parameters>(prog.InitArgs(args).Trim());
                     if (prog.CheckParameters())
                     {
                         // OutPath always ends with a backslash at this point, so dropping the last
                         // split segment removes only the empty tail. For example, "C:\out\" splits
                         // to "C:", "out", "" and rebuilds as "C:\out\".
                         string[] path = MyParameters.OutPath.Split('\\');
-                        var path2 = "";
+                        var folder = "";
                         for (int i = 0; i < path.Length - 1; i++)
                         {
-                            path2 += path[i] + "\\";
+                            folder += path[i] + "\\";
                         }
-                        PathForder = path2;
+                        PathFolder = folder;
 
                         if (MyParameters.iXGNSS)
                         {
@@ -163,8 +163,8 @@ namespace BRIDAVAN_CMD
                 CheckXML(BuildPath(ConfigurationManager.AppSettings["Servers"]), BuildPath(ConfigurationManager.AppSettings["xsdServers"]));
 
                 Log_CMD.FormatLogger(MessageCode.USR, "Loading Database");
-                ListStation = BRIDAVAN_Entity.StationCollection.Deserialize<BRIDAVAN_Entity.StationCollection>(BuildPath(ConfigurationManager.AppSettings["Stations"]));
-                ListServer = BRIDAVAN_Entity.ServerCollection.DeserializeServer<ServerCollection>(BuildPath(ConfigurationManager.AppSettings["Servers"]));
+                ListStation = StationCollection.Deserialize<StationCollection>(BuildPath(ConfigurationManager.AppSettings["Stations"]));
+                ListServer = ServerCollection.DeserializeServer<ServerCollection>(BuildPath(ConfigurationManager.AppSettings["Servers"]));
             }
             catch (Exception ex)
             {
@@ -183,13 +183,13 @@ namespace BRIDAVAN_CMD
         {
             try
             {
-                XmlReaderSettings settingsportal = new XmlReaderSettings();
-                settingsportal.Schemas.Add(null, schemaPath);
-                settingsportal.ValidationType = ValidationType.Schema;
+                XmlReaderSettings settings = new XmlReaderSettings();
+                settings.Schemas.Add(null, schemaPath);
+                settings.ValidationType = ValidationType.Schema;
                 // Schema violations are reported through this handler rather than thrown, so the
                 // loop below reads the whole document and logs every error.
-                settingsportal.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(XmlValidationError);
-                using (XmlReader vr = XmlReader.Create(xmlPath, settingsportal))
+                settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(XmlValidationError);
+                using (XmlReader vr = XmlReader.Create(xmlPath, settings))
                     while (vr.Read()) ;
             }
             catch (Exception ex)
@@ -317,7 +317,7 @@ namespace BRIDAVAN_CMD
             if (!MyParameters.iXGNSS)
             {
                 Log_CMD.FormatLogger(MessageCode.USR, "Executing bin2asc.exe");
-                if (Tools_BRIDAVAN.LaunchBin2Asc(MyParameters.SBFPath, PathForder) == 0)
+                if (Tools_BRIDAVAN.LaunchBin2Asc(MyParameters.SBFPath, PathFolder) == 0)
                 {
                     try
                     {
@@ -374,7 +374,6 @@ namespace BRIDAVAN_CMD
             // value is taken as decimal degrees.
             if (coorparam.Latitude != 300 && coorparam.Longitude != 300)
             {
-                var DeltaLong = 1 / Tools_BRIDAVAN.DeltaLong(coorparam);
                 Station_Detected = ListStation.List_Station.FindAll(st =>
                 {
                     double lat1 = st.Position.Latitude;
@@ -770,7 +769,7 @@ namespace BRIDAVAN_CMD
         {
             foreach (var item in Stations)
             {
-                BRIDAVAN_Entity.BaseStation station = new BaseStation();
+                BaseStation station = new BaseStation();
                 station.id = item.id;
                 station.Position = item.Position;
                 station.Label = item.Label;
