@@ -113,11 +113,7 @@ namespace BRIDAVAN_MMI
                 httpClient.Hostname = url.Value;
                 httpClient.Username = ConfigurationManager.AppSettings["user"];
                 httpClient.Password = ConfigurationManager.AppSettings["password"];
-                List<Item_Info> list = new List<Item_Info>();
-                // The items are copied into a local list before the loop, so the enumeration is
-                // finished before any download starts.
-                foreach (Item_Info item in Tools.Tools_BRIDAVAN.GetListItem(listurl)) list.Add(item);
-                foreach (Item_Info item in list)
+                foreach (Item_Info item in Tools.Tools_BRIDAVAN.GetListItem(listurl))
                 {
                     i++;
                     httpClient.CurrentDirectory = item.FullName;
@@ -131,9 +127,7 @@ namespace BRIDAVAN_MMI
                 ftpClient.Password = ConfigurationManager.AppSettings["password"];
                 // Passive FTP is the default. Only the exact value "active" switches the mode.
                 bool activeMode = ConfigurationManager.AppSettings["ftpConnectionMode"] == "active";
-                List<Item_Info> list = new List<Item_Info>();
-                foreach (Item_Info item in Tools.Tools_BRIDAVAN.GetListItem(listurl)) list.Add(item);
-                foreach (Item_Info item in list)
+                foreach (Item_Info item in Tools.Tools_BRIDAVAN.GetListItem(listurl))
                 {
                     i++;
                     ftpClient.CurrentDirectory = item.FullName;
@@ -149,7 +143,7 @@ namespace BRIDAVAN_MMI
         /// </summary>
         private void DownloadOtherServer(int priority, UrlType type)
         {
-            Url url = new Url();
+            Url url = null;
             Station sta = null;
             switch (type)
             {
@@ -218,7 +212,6 @@ namespace BRIDAVAN_MMI
             // Only stations that failed in this pass carry on. When the list is empty, the loop in
             // StartDownload ends.
             Station_Detected = StationDwnError;
-            StationDwnError = null;
             StationDwnError = new List<Station>();
         }
 
@@ -244,11 +237,11 @@ namespace BRIDAVAN_MMI
                 // decides how an ambiguous name is classified.
                 if (e.Message.Contains("d.Z") || e.Message.Contains("o.Z") || e.Message.Contains("d.gz") || e.Message.Contains("o.gz") || e.Message.Contains("crx") || e.Message.Contains("rnx"))
                 {
-                    string[] aaa = e.Message.Split('/');
+                    string[] filesplit = e.Message.Split('/');
                     // The station id is taken from the first 4 characters of the file name. For
                     // example, ".../abcd0010.24d.Z" gives "abcd", which is matched against the
                     // detected stations by substring.
-                    string sta = aaa[aaa.Length - 1].Substring(0, 4);
+                    string sta = filesplit[filesplit.Length - 1].Substring(0, 4);
                     sta = sta.ToLower();
                     Station s = Station_Detected.Find(delegate (Station st) { return st.id.ToLower().Contains(sta); });
                     if (!StationDwnError.Contains(s))
@@ -314,8 +307,7 @@ namespace BRIDAVAN_MMI
         {
             int priority = 0;
             #region Rinex
-            NewMessageEventArgs a2 = new NewMessageEventArgs("Downloading Rinex Files", MessageCode.Info);
-            OnNewMessageReceived(this, a2);
+            OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Rinex Files", MessageCode.Info));
             // Station passes continue while any station is still pending. Each pass moves on to
             // the next priority.
             while (Station_Detected.Count > 0)
@@ -325,13 +317,11 @@ namespace BRIDAVAN_MMI
             }
             foreach (string str in DataFiles_NotDownloaded)
             {
-                NewMessageEventArgs b = new NewMessageEventArgs("Downloading station " + str + " : failed", MessageCode.Info);
-                OnNewMessageReceived(this, b);
+                OnNewMessageReceived(this, new NewMessageEventArgs("Downloading station " + str + " : failed", MessageCode.Info));
             }
             foreach (string str in DataFiles_Downloaded)
             {
-                NewMessageEventArgs c = new NewMessageEventArgs("Downloading station " + str + " : complete", MessageCode.Info);
-                OnNewMessageReceived(this, c);
+                OnNewMessageReceived(this, new NewMessageEventArgs("Downloading station " + str + " : complete", MessageCode.Info));
             }
             DataFiles_Downloaded.Clear();
             DataFiles_NotDownloaded.Clear();
@@ -339,8 +329,7 @@ namespace BRIDAVAN_MMI
             #region Station Bias
             if (AddBias)
             {
-                NewMessageEventArgs c3 = new NewMessageEventArgs("Downloading Bias Files", MessageCode.Info);
-                OnNewMessageReceived(this, c3);
+                OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Bias Files", MessageCode.Info));
                 priority = 0;
                 // The flag is set to true so that at least one pass runs. It is cleared just
                 // before each pass, so only a failed completion during that pass triggers another
@@ -354,13 +343,11 @@ namespace BRIDAVAN_MMI
                 }
                 foreach (string str in DataFiles_NotDownloaded)
                 {
-                    NewMessageEventArgs b = new NewMessageEventArgs("Downloading Bias " + str + " : failed", MessageCode.Info);
-                    OnNewMessageReceived(this, b);
+                    OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Bias " + str + " : failed", MessageCode.Info));
                 }
                 foreach (string str in DataFiles_Downloaded)
                 {
-                    NewMessageEventArgs c = new NewMessageEventArgs("Downloading Bias " + str + " : complete", MessageCode.Info);
-                    OnNewMessageReceived(this, c);
+                    OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Bias " + str + " : complete", MessageCode.Info));
                 }
                 DataFiles_Downloaded.Clear();
                 DataFiles_NotDownloaded.Clear();
@@ -369,8 +356,7 @@ namespace BRIDAVAN_MMI
             #region Station Clock
             if (AddClk)
             {
-                NewMessageEventArgs c2 = new NewMessageEventArgs("Downloading Clock Files", MessageCode.Info);
-                OnNewMessageReceived(this, c2);
+                OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Clock Files", MessageCode.Info));
                 priority = 0;
                 ClkDwnError = true;
                 while (ClkDwnError)
@@ -381,13 +367,11 @@ namespace BRIDAVAN_MMI
                 }
                 foreach (string str in DataFiles_NotDownloaded)
                 {
-                    NewMessageEventArgs b = new NewMessageEventArgs("Downloading Clock " + str + " : failed", MessageCode.Info);
-                    OnNewMessageReceived(this, b);
+                    OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Clock " + str + " : failed", MessageCode.Info));
                 }
                 foreach (string str in DataFiles_Downloaded)
                 {
-                    NewMessageEventArgs c = new NewMessageEventArgs("Downloading Clock " + str + " : complete", MessageCode.Info);
-                    OnNewMessageReceived(this, c);
+                    OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Clock " + str + " : complete", MessageCode.Info));
                 }
                 DataFiles_Downloaded.Clear();
                 DataFiles_NotDownloaded.Clear();
@@ -396,8 +380,7 @@ namespace BRIDAVAN_MMI
             #region Station Ephe
             if (AddEphe)
             {
-                NewMessageEventArgs f = new NewMessageEventArgs("Downloading Ephemeris Files", MessageCode.Info);
-                OnNewMessageReceived(this, f);
+                OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Ephemeris Files", MessageCode.Info));
                 priority = 0;
                 EpheDwnError = true;
                 // && binds tighter than ||. When "ixgnss" is "rd", priorities 0 to 99 are all
@@ -411,21 +394,18 @@ namespace BRIDAVAN_MMI
                 }
                 foreach (string str in DataFiles_NotDownloaded)
                 {
-                    NewMessageEventArgs b = new NewMessageEventArgs("Downloading Ephemeris " + str + " : failed", MessageCode.Info);
-                    OnNewMessageReceived(this, b);
+                    OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Ephemeris " + str + " : failed", MessageCode.Info));
                 }
                 foreach (string str in DataFiles_Downloaded)
                 {
-                    NewMessageEventArgs c = new NewMessageEventArgs("Downloading Ephemeris " + str + " : complete", MessageCode.Info);
-                    OnNewMessageReceived(this, c);
+                    OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Ephemeris " + str + " : complete", MessageCode.Info));
                 }
                 DataFiles_Downloaded.Clear();
                 DataFiles_NotDownloaded.Clear();
             }
             #endregion
             #region GPS
-            NewMessageEventArgs GPS = new NewMessageEventArgs("Downloading GPS Files", MessageCode.Info);
-            OnNewMessageReceived(this, GPS);
+            OnNewMessageReceived(this, new NewMessageEventArgs("Downloading GPS Files", MessageCode.Info));
             priority = 0;
             GpsDwnError = true;
             while (GpsDwnError)
@@ -436,20 +416,17 @@ namespace BRIDAVAN_MMI
             }
             foreach (string str in DataFiles_NotDownloaded)
             {
-                NewMessageEventArgs b = new NewMessageEventArgs("Downloading GPS " + str + " : failed", MessageCode.Info);
-                OnNewMessageReceived(this, b);
+                OnNewMessageReceived(this, new NewMessageEventArgs("Downloading GPS " + str + " : failed", MessageCode.Info));
             }
             foreach (string str in DataFiles_Downloaded)
             {
-                NewMessageEventArgs c = new NewMessageEventArgs("Downloading GPS " + str + " : complete", MessageCode.Info);
-                OnNewMessageReceived(this, c);
+                OnNewMessageReceived(this, new NewMessageEventArgs("Downloading GPS " + str + " : complete", MessageCode.Info));
             }
             DataFiles_Downloaded.Clear();
             DataFiles_NotDownloaded.Clear();
             #endregion
             #region Glonass
-            NewMessageEventArgs Glo = new NewMessageEventArgs("Downloading Glonass Files", MessageCode.Info);
-            OnNewMessageReceived(this, Glo);
+            OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Glonass Files", MessageCode.Info));
             priority = 0;
             GlonassDwnError = true;
             while (GlonassDwnError)
@@ -460,13 +437,11 @@ namespace BRIDAVAN_MMI
             }
             foreach (string str in DataFiles_NotDownloaded)
             {
-                NewMessageEventArgs b = new NewMessageEventArgs("Downloading Glonass " + str + " : failed", MessageCode.Info);
-                OnNewMessageReceived(this, b);
+                OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Glonass " + str + " : failed", MessageCode.Info));
             }
             foreach (string str in DataFiles_Downloaded)
             {
-                NewMessageEventArgs c = new NewMessageEventArgs("Downloading Glonass " + str + " : complete", MessageCode.Info);
-                OnNewMessageReceived(this, c);
+                OnNewMessageReceived(this, new NewMessageEventArgs("Downloading Glonass " + str + " : complete", MessageCode.Info));
             }
             DataFiles_Downloaded.Clear();
             DataFiles_NotDownloaded.Clear();
