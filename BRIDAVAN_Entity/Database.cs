@@ -278,13 +278,13 @@ namespace BRIDAVAN_Entity
             this.Gps_Urls = new List<Url>();
         }
         /// <summary>
-        /// List of80 broadcast for Glonass
+        /// List of broadcast for Glonass
         /// </summary>
         [XmlArray("glonass")]
         [XmlArrayItem("url", typeof(Url))]
         public List<Url> Glonass_Urls { get; set; }
         /// <summary>
-        /// List of80 broadcast for Gps
+        /// List of broadcast for Gps
         /// </summary>
         [XmlArray("gps")]
         [XmlArrayItem("url", typeof(Url))]
