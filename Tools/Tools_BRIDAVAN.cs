@@ -20,7 +20,7 @@ namespace Tools
         #region Public Methods
 
 
-        public static Double DeltaLong(Coordinate CoordOrderByLat)
+        public static Double DeltaLong(Coordinate Coord)
         {
             //a=6378 245  e^2=0.00669438 A_WGS84 =6378.137  WGS84
 
@@ -29,12 +29,12 @@ namespace Tools
 
             Double ConvertDegToRad = Math.PI / 180;
 
-            if (CoordOrderByLat != null)
+            if (Coord != null)
             {
                 // This is the length in km of one degree of longitude at the given latitude, on an
                 // ellipsoid with a = 6378.137 km and e² = 0.00669438. It equals π·a·cos φ /
                 // (180·√(1 − e²·sin²φ)). At 0° it is about 111.32 km, and at 45° about 78.85 km.
-                return (Math.PI * a * Math.Cos(CoordOrderByLat.Latitude * ConvertDegToRad)) / (180 * Math.Pow((1 - e2 * Math.Pow(Math.Sin(CoordOrderByLat.Latitude * ConvertDegToRad), 2)), 0.5));
+                return (Math.PI * a * Math.Cos(Coord.Latitude * ConvertDegToRad)) / (180 * Math.Pow((1 - e2 * Math.Pow(Math.Sin(Coord.Latitude * ConvertDegToRad), 2)), 0.5));
             }
             // A null coordinate gives 0 instead of throwing.
             return 0.0;
@@ -96,7 +96,7 @@ namespace Tools
         /// starting with a 366-day year, so the result drifts in blocks that hold a year divisible
         /// by 100 but not by 400.
         /// </summary>
-        private static DateTime ConvertWeekPowToDate(Double week, Double pow)
+        private static DateTime ConvertWeekTowToDate(Double week, Double tow)
         {
             DateTime res = new DateTime();
 
@@ -122,7 +122,7 @@ namespace Tools
                 NbDaysFromDate = RestYearFromNbDay - ((((Int32)((indexYear - Nb4Years) / 0.25) - 1) * 365) + 366);
             }
 
-            Double indexDay = pow / 3600 / 24;
+            Double indexDay = tow / 3600 / 24;
             Int32 Day = (Int32)indexDay;
             Double indexH = (indexDay - Day) * 24;
             Int32 H = (Int32)indexH;
@@ -202,7 +202,7 @@ namespace Tools
 
                             if (!bStartDateRead)
                             {
-                                StartDate = ConvertWeekPowToDate(Convert.ToDouble(sep[indexWNC], myCInfo), Convert.ToDouble(sep[indexTOW], myCInfo));
+                                StartDate = ConvertWeekTowToDate(Convert.ToDouble(sep[indexWNC], myCInfo), Convert.ToDouble(sep[indexTOW], myCInfo));
                                 bStartDateRead = true;
                             }
 
@@ -221,7 +221,7 @@ namespace Tools
                                 Result.Add(newCoordinate);
                             }
 
-                            DateTime tmpDate = ConvertWeekPowToDate(Convert.ToDouble(sep[indexWNC], myCInfo), Convert.ToDouble(sep[indexTOW], myCInfo));
+                            DateTime tmpDate = ConvertWeekTowToDate(Convert.ToDouble(sep[indexWNC], myCInfo), Convert.ToDouble(sep[indexTOW], myCInfo));
 
                             if (tmpDate > EndDate)
                             {
@@ -1077,7 +1077,7 @@ namespace Tools
                 case "wwww":
                     {
                         // 1461 days in four years, one of them a leap year, comes to about 208.714
-                        // weeks. The same rule is used here as in ConvertWeekPowToDate, so the two
+                        // weeks. The same rule is used here as in ConvertWeekTowToDate, so the two
                         // should be changed together.
                         double nbWeekPow4Y = (365 * 3 + 366) / 7.0; // 208,71428571428571428571428571429 
                         double nbW4Year = (Date.Year - 1980) / 4.0;
@@ -1102,7 +1102,7 @@ namespace Tools
                         }
                         else
                         {
-                            // This does the same day count as ConvertWeekPowToDate: 366 days for
+                            // This does the same day count as ConvertWeekTowToDate: 366 days for
                             // the first year of the block, 365 for each later full year, plus the
                             // day of the year, all divided by 7.
                             return ((int)((((nbW4Year - nbW4Year_Int) / 0.25 - 1) * 365 + 366 + Date.DayOfYear) / 7.0 + nbWYearCutted + AddweekBissextile)).ToString();
